@@ -11,7 +11,6 @@ using TELTATRO.LiveHelpInstallerKit;
 using TELTATRO.LiveHelpServerKit;
 using TELTATRO.SqlKit;
 using TELTATRO.WebServiceKit;
-using TELTATRO.XmlKit;
 using System.ComponentModel;
 using System.Configuration.Install;
 

@@ -8,7 +8,6 @@ using System.ComponentModel;
 
 using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
-using TELTATRO.XmlKit;
 using System.Data.SqlClient;
 using TELTATRO.ActiveDirectoryKit;
 using TELTATRO.SqlKit;

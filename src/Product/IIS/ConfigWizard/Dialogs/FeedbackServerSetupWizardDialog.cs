@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
+using TELTATRO.AppKit;
 using TELTATRO.CoreKit;
 using TELTATRO.LiveHelpInstallerKit;
 using TELTATRO.LiveHelpServerKit;
