@@ -3,6 +3,7 @@
 RUN="$(cd "$(dirname "$0")" && pwd)/run/test"
 rm -rf "$RUN"
 source "$(dirname "$0")/setup.sh"
+trap '[ -z "${SQLSERVER_PID:-}" ] || kill $SQLSERVER_PID' EXIT
 packages=$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 status=0

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -28,6 +29,39 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\TorbeTra", false);
 			Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Services", false);
 			return root;
+		}
+
+		/// <summary>
+		/// The SQL Server stand-in's administrator login, as README gives it.
+		/// </summary>
+		public const string SqlServer = "localhost", SqlUser = "sa", SqlPassword = "Pulse-Sql1";
+
+		public static List<object[]> Sql(string database, string sql)
+		{
+			SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
+			builder.DataSource = SqlServer;
+			builder.UserID = SqlUser;
+			builder.Password = SqlPassword;
+			builder.Pooling = false;
+			if (database != null)
+			{
+				builder.InitialCatalog = database;
+			}
+			List<object[]> rows = new List<object[]>();
+			using (SqlConnection connection = new SqlConnection(builder.ToString()))
+			{
+				connection.Open();
+				using (SqlDataReader reader = new SqlCommand(sql, connection).ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						object[] row = new object[reader.FieldCount];
+						reader.GetValues(row);
+						rows.Add(row);
+					}
+				}
+			}
+			return rows;
 		}
 
 		public static string IisConfigPath
@@ -99,13 +133,18 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 		}
 
 		/// <summary>
-		/// Answers each message box by closing it, and keeps its text in messages; hands other windows to answer.
+		/// Answers each message box by closing it, and keeps its text in messages; lets progress windows run;
+		/// hands other windows to answer.
 		/// </summary>
 		public static Action<Form> Answer(List<string> messages, Action<Form> answer)
 		{
 			return delegate(Form form)
 			{
 				string message = MessageText(form);
+				if (form is TELTATRO.AppKit.ThreadProgressDialog)
+				{
+					return;
+				}
 				if (message == null)
 				{
 					answer(form);
