@@ -67,9 +67,8 @@ namespace TELTATRO.LiveHelpInstallerKit
 		public void Run()
 		{
 			ExecContext.LogStandard(string.Format("Creating the feedback database {0} on {1}", DatabaseName, ServerName));
-			using (DatabaseWrapper server = new DatabaseWrapper(ServerName, null, Username, Password))
+			using (DatabaseWrapper server = Open(null))
 			{
-				server.Connect();
 				DatabaseSetup.CreateDatabase(server, DatabaseName, DatabaseLocation, ExecContext);
 			}
 
@@ -81,14 +80,14 @@ namespace TELTATRO.LiveHelpInstallerKit
 			else
 				mDatabaseLogins.Add(@"IIS APPPOOL\PulseAppPool");
 
-			using (DatabaseWrapper database = Open())
+			using (DatabaseWrapper database = Open(DatabaseName))
 			{
 				database.Execute(
 					"CREATE TABLE IF NOT EXISTS \"EmailTemplates\" (\"Name\" text PRIMARY KEY, \"Subject\" text NOT NULL, \"Body\" text NOT NULL);" +
 					"CREATE TABLE IF NOT EXISTS \"Maintenance\" (\"Task\" text PRIMARY KEY, \"Schedule\" text NOT NULL, \"LastRun\" timestamp)");
 				DatabaseSetup.GrantAccess(database, DatabaseName, mDatabaseLogins);
 			}
-			DatabaseSetup.RegisterService(ServiceName, "TorbeTra Pulse Feedback Server", ServerName, DatabaseName, mDatabaseLogins);
+			DatabaseSetup.RegisterService(ServiceName, "TorbeTra Pulse Feedback Server", ServerName, DatabaseName, mDatabaseLogins, Username, Password);
 		}
 
 		/// <summary>
@@ -96,7 +95,7 @@ namespace TELTATRO.LiveHelpInstallerKit
 		/// </summary>
 		public void SetupMaintenance()
 		{
-			using (DatabaseWrapper database = Open())
+			using (DatabaseWrapper database = Open(DatabaseName))
 			{
 				database.Execute("INSERT INTO \"Maintenance\" (\"Task\", \"Schedule\") VALUES (@p0, @p1) ON CONFLICT (\"Task\") DO UPDATE SET \"Schedule\" = excluded.\"Schedule\"",
 					"PurgeExpiredFeedback", "daily 02:00");
@@ -106,9 +105,8 @@ namespace TELTATRO.LiveHelpInstallerKit
 		public void UninstallDatabase()
 		{
 			ExecContext.LogStandard(string.Format("Removing the feedback database {0}", DatabaseName));
-			using (DatabaseWrapper server = new DatabaseWrapper(ServerName, null, Username, Password))
+			using (DatabaseWrapper server = Open(null))
 			{
-				server.Connect();
 				DatabaseSetup.DropDatabase(server, DatabaseName);
 			}
 			UninstallFeedbackServerService();
@@ -120,11 +118,21 @@ namespace TELTATRO.LiveHelpInstallerKit
 			UninstallFeedbackServerService();
 		}
 
-		DatabaseWrapper Open()
+		/// <summary>
+		/// Connects with the SQL login set here or, when none is, with the one the feedback server service was registered with.
+		/// </summary>
+		DatabaseWrapper Open(string database)
 		{
-			DatabaseWrapper database = new DatabaseWrapper(ServerName, DatabaseName, Username, Password);
-			database.Connect();
-			return database;
+			string user = Username;
+			string password = Password;
+			if (string.IsNullOrEmpty(user))
+			{
+				user = DatabaseSetup.GetServiceValue(ServiceName, ServerName, "SQLUsername");
+				password = DatabaseSetup.GetServiceValue(ServiceName, ServerName, "SQLPassword");
+			}
+			DatabaseWrapper wrapper = new DatabaseWrapper(ServerName, database, user, password);
+			wrapper.Connect();
+			return wrapper;
 		}
 	}
 
@@ -177,7 +185,7 @@ namespace TELTATRO.LiveHelpInstallerKit
 					"INSERT INTO \"Logins\" (\"Name\", \"FirstName\", \"LastName\", \"EmailAddress\") VALUES ('PulseAdmin', 'Pulse', 'Administrator', '') ON CONFLICT DO NOTHING");
 				DatabaseSetup.GrantAccess(database, DatabaseName, logins);
 			}
-			DatabaseSetup.RegisterService(ServiceName, "TorbeTra Pulse Server", ServerName, DatabaseName, logins);
+			DatabaseSetup.RegisterService(ServiceName, "TorbeTra Pulse Server", ServerName, DatabaseName, logins, SqlUsername, SqlPassword);
 		}
 
 		public void DropDatabaseIfExists()

@@ -60,9 +60,10 @@ namespace TELTATRO.LiveHelpInstallerKit
 		}
 
 		/// <summary>
-		/// Records the Windows service that serves the database, where Windows keeps its services.
+		/// Records the Windows service that serves the database, where Windows keeps its services, with the SQL login
+		/// it connects with (none: its Windows account).
 		/// </summary>
-		public static void RegisterService(string service, string displayName, string server, string database, List<string> logins)
+		public static void RegisterService(string service, string displayName, string server, string database, List<string> logins, string user, string password)
 		{
 			using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(WindowsServiceHelpers.ServicesKey + service))
 			{
@@ -71,6 +72,19 @@ namespace TELTATRO.LiveHelpInstallerKit
 				key.SetValue("SQLServer", server);
 				key.SetValue("Database", database);
 				key.SetValue("Logins", logins.ToArray());
+				key.SetValue("SQLUsername", user ?? string.Empty);
+				key.SetValue("SQLPassword", password ?? string.Empty);
+			}
+		}
+
+		/// <summary>
+		/// The value that the service's record holds for the server, or null.
+		/// </summary>
+		public static string GetServiceValue(string service, string server, string name)
+		{
+			using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WindowsServiceHelpers.ServicesKey + service))
+			{
+				return key != null && string.Equals(key.GetValue("SQLServer") as string, server, StringComparison.OrdinalIgnoreCase) ? key.GetValue(name) as string : null;
 			}
 		}
 

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using TELTATRO.CoreKit;
+using TELTATRO.LiveHelpInstallerKit;
+using TELTATRO.LiveHelpServerKit;
+using TELTATRO.SqlKit;
+using Xunit;
+
+namespace TELTATRO.InstallFeedbackServerKit.Tests
+{
+	public class DatabaseTests
+	{
+		static PropertyBag Bag(string webSiteUrl, string existingPulseDatabase)
+		{
+			PropertyBag bag = new PropertyBag('/');
+			bag["WebSite"] = "Default Web Site";
+			bag["WebSiteUrl"] = webSiteUrl;
+			bag["SqlServerName"] = TestHost.SqlServer;
+			bag["SqlServerInfo"] = new SqlServerInfo(TestHost.SqlServer);
+			bag["SqlServerFileLocation"] = (string)TestHost.Sql(null, "SHOW data_directory")[0][0];
+			bag["SqlServerAuthenticationType"] = SqlHelpers.SqlAuthenticationType.SqlServer;
+			bag["SqlServerUsername"] = TestHost.SqlUser;
+			bag["SqlServerPassword"] = TestHost.SqlPassword;
+			bag["SqlManualAuthentication"] = true;
+			bag["SmtpServer"] = "smtp.example";
+			bag["SmtpPort"] = "587";
+			bag["SmtpEnableSSL"] = true;
+			bag["SmtpUserName"] = "mailer";
+			bag["SmtpPassword"] = "Mail-Secret";
+			bag["SmtpFromAddress"] = "pulse@example.com";
+			bag["SmtpDisplayName"] = "Pulse";
+			bag["AdminPassword"] = "Admin-Secret1";
+			bag["DatabaseOptionUseExisting"] = existingPulseDatabase != null;
+			bag["DatabaseOptionSelectedID"] = existingPulseDatabase;
+			return bag;
+		}
+
+		/// <summary>
+		/// Runs the controller's own steps in the order Install() runs them; true when both database steps succeed.
+		/// </summary>
+		static bool RunDatabaseSteps(InstallFeedbackServerController controller, out string feedbackDatabase, out string pulseDatabase)
+		{
+			Func<string, object> call = name => typeof(InstallFeedbackServerController).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(controller, null);
+			call("SetupFromBag");
+			bool success = (bool)call("InstallDatabase") && (bool)call("InstallPulseDatabase");
+			feedbackDatabase = (string)typeof(InstallFeedbackServerController).GetProperty("DatabaseName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+			pulseDatabase = (string)typeof(InstallFeedbackServerController).GetProperty("PulseDatabaseName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
+			return success;
+		}
+
+		static Dictionary<Guid, string> Settings(string pulseDatabase)
+		{
+			return TestHost.Sql(pulseDatabase, "SELECT \"Id\", \"Value\" FROM \"Settings\"").ToDictionary(r => new Guid((string)r[0]), r => r[1] as string);
+		}
+
+		static bool Exists(string database)
+		{
+			return TestHost.Sql(null, "SELECT datname FROM pg_database").Any(r => (string)r[0] == database);
+		}
+
+		static void Drop(params string[] databases)
+		{
+			foreach (string database in databases.Where(d => d != null))
+				TestHost.Sql(null, "DROP DATABASE IF EXISTS \"" + database + "\" WITH (FORCE)");
+		}
+
+		[Fact]
+		public void DatabaseStepsFillNewDatabasesAndThenTakeAnExistingOne()
+		{
+			TestHost.ResetWindows();
+			string feedback, pulse, feedbackAgain, pulseAgain;
+			Assert.True(RunDatabaseSteps(new InstallFeedbackServerController(new ExecContext(), Bag("http://localhost:80/Pulse/", null)), out feedback, out pulse));
+			try
+			{
+				Dictionary<Guid, string> settings = Settings(pulse);
+				Assert.Equal("http://localhost:80/Pulse/", settings[PulseGuids.smPulseUrl]);
+				Assert.Equal("smtp.example", settings[PulseGuids.smPulseSmtpServer]);
+				Assert.Equal("587", settings[PulseGuids.smPulseSmtpPort]);
+				Assert.Equal("true", settings[PulseGuids.smPulseSmtpEnableSsl]);
+				Assert.Equal("mailer", settings[PulseGuids.smPulseSmtpUsername]);
+				Assert.Contains("\"email\":\"pulse@example.com\"", settings[PulseGuids.smPulseEmailNotificationConfig]);
+				using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+				{
+					rsa.FromXmlString(settings[PulseGuids.smPulseAuthenticationPrivateKey]);
+					Assert.Equal(settings[PulseGuids.smPulseAuthenticationKey], rsa.ToXmlString(false));
+					Assert.Equal("Mail-Secret", Encoding.UTF8.GetString(rsa.Decrypt(Convert.FromBase64String(settings[PulseGuids.smPulseSmtpPassword]), true)));
+				}
+				string[] hash = ((string)TestHost.Sql(pulse, "SELECT \"PasswordHash\" FROM \"Logins\" WHERE \"Name\" = 'PulseAdmin'")[0][0]).Split(':');
+				using (Rfc2898DeriveBytes check = new Rfc2898DeriveBytes("Admin-Secret1", Convert.FromBase64String(hash[0]), 10000))
+					Assert.Equal(hash[1], Convert.ToBase64String(check.GetBytes(32)));
+				Assert.Single(TestHost.Sql(feedback, "SELECT 1 FROM \"EmailTemplates\" WHERE \"Name\" = 'Registration'"));
+				Assert.Equal("Default Web Site", Registry.TorbeTraSharedLocalMachine.GetString("PulseServerWebSite", null));
+				Assert.Equal(TestHost.SqlServer, Registry.TorbeTraSharedLocalMachine.GetString("PulseServerSQLServer", null));
+				Assert.True(WindowsServiceHelpers.DoesServiceExist("PulseFeedbackServer"));
+
+				Assert.True(RunDatabaseSteps(new InstallFeedbackServerController(new ExecContext(), Bag("http://pulse.example:8080/Pulse/", pulse)), out feedbackAgain, out pulseAgain));
+				Dictionary<Guid, string> kept = Settings(pulse);
+				Assert.Equal(feedback, feedbackAgain);
+				Assert.Equal(pulse, pulseAgain);
+				Assert.Equal("http://pulse.example:8080/Pulse/", kept[PulseGuids.smPulseUrl]);
+				Assert.Equal(settings[PulseGuids.smPulseAuthenticationKey], kept[PulseGuids.smPulseAuthenticationKey]);
+			}
+			finally
+			{
+				Drop(feedback, pulse);
+			}
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void AFailingPulseDatabaseStepDropsNewDatabasesAndKeepsAnExistingOne(bool existing)
+		{
+			TestHost.ResetWindows();
+			string existingPulse = existing ? PulseDatabaseCreator.DatabaseNamePrefix + "_" + Guid.NewGuid() : null;
+			// settings whose values can not hold text: in the existing database, or in the template every new database copies
+			string broken = existing ? existingPulse : "template1";
+			if (existing)
+				TestHost.Sql(null, "CREATE DATABASE \"" + existingPulse + "\"");
+			TestHost.Sql(broken, "CREATE TABLE \"Settings\" (\"Id\" text PRIMARY KEY, \"Value\" integer)");
+			while (TestHost.Sql(null, "SELECT 1 FROM pg_stat_activity WHERE datname = 'template1'").Count > 0)
+				Thread.Sleep(100);
+			string feedback = null, pulse = null;
+			try
+			{
+				Assert.False(RunDatabaseSteps(new InstallFeedbackServerController(new ExecContext(), Bag("http://localhost:80/Pulse/", existingPulse)), out feedback, out pulse));
+				Assert.Equal(existing, Exists(pulse));
+				Assert.Equal(existing, Exists(feedback));
+				Assert.False(WindowsServiceHelpers.DoesServiceExist("PulseFeedbackServer"));
+				Assert.False(WindowsServiceHelpers.DoesServiceExist("PulseServer"));
+			}
+			finally
+			{
+				if (!existing)
+					TestHost.Sql("template1", "DROP TABLE \"Settings\"");
+				Drop(feedback, pulse);
+			}
+		}
+
+		[Fact]
+		public void DatabasePageChoosesAnExistingPulseDatabaseShowingItsCommunitiesAndUsers()
+		{
+			TestHost.ResetWindows();
+			string pulse = PulseDatabaseCreator.DatabaseNamePrefix + "_" + Guid.NewGuid();
+			PulseDatabaseCreator creator = new PulseDatabaseCreator();
+			creator.ServerName = TestHost.SqlServer;
+			creator.DatabaseName = pulse;
+			creator.SqlUsername = TestHost.SqlUser;
+			creator.SqlPassword = TestHost.SqlPassword;
+			creator.Run();
+			TestHost.Sql(pulse, "INSERT INTO \"Communities\" VALUES ('Support'); INSERT INTO \"Logins\" VALUES ('ann', NULL, 'Ann', 'Lee', 'ann@example.com')");
+			List<string> messages = new List<string>();
+			List<string> listed = new List<string>(), communities = new List<string>(), users = new List<string>();
+			string chosen = null;
+
+			try
+			{
+				using (FeedbackServerSetupWizardDialog wizard = new FeedbackServerSetupWizardDialog())
+				{
+					PropertyBag bag = Bag(null, null);
+					foreach (string key in new[] { "SqlServerName", "SqlServerAuthenticationType", "SqlServerUsername", "SqlServerPassword", "SqlManualAuthentication" })
+						wizard.AcceptPropertyBag[key] = bag[key];
+					TestHost.Modal(() => wizard.Run(null), TestHost.Answer(messages, form =>
+					{
+						if (form is SelectPulseDatabaseDialog)
+						{
+							ComboBox ids = TestHost.Find<ComboBox>(form, "mDatabaseIDs");
+							foreach (object item in ids.Items)
+								listed.Add(item.ToString());
+							ids.SelectedIndex = listed.IndexOf(pulse.Substring(PulseDatabaseCreator.DatabaseNamePrefix.Length + 1));
+							foreach (DataGridViewRow row in TestHost.Find<DataGridView>(form, "mDatabaseHelpSystems").Rows)
+								communities.Add((string)row.Cells[0].Value);
+							foreach (DataGridViewRow row in TestHost.Find<DataGridView>(form, "mDatabaseUsers").Rows)
+								users.Add(string.Format("{0} {1} <{2}>", row.Cells[0].Value, row.Cells[1].Value, row.Cells[2].Value));
+							TestHost.Click(form, "mOK");
+							return;
+						}
+						wizard.SelectPage("Database");
+						TestHost.Click(wizard, "mDatabaseOptionUseExisting");
+						TestHost.Click(wizard, "mSelectDatabase");
+						chosen = TestHost.Find<TextBox>(wizard, "mDatabaseOptionSelectedID").Text;
+						TestHost.Click(wizard, "mNext");
+						wizard.Close();
+					}));
+
+					Assert.Empty(messages);
+					Assert.Contains(pulse.Substring(PulseDatabaseCreator.DatabaseNamePrefix.Length + 1), listed);
+					Assert.DoesNotContain(listed, name => name.StartsWith(DatabaseCreator.DatabaseNamePrefix));
+					Assert.Equal(new[] { "Support" }, communities);
+					Assert.Equal(new[] { "Pulse Administrator <>", "Ann Lee <ann@example.com>" }, users);
+					Assert.Equal(pulse, chosen);
+					Assert.Equal(pulse, wizard.AcceptPropertyBag["DatabaseOptionSelectedID"]);
+					Assert.Equal(true, wizard.AcceptPropertyBag["DatabaseOptionUseExisting"]);
+				}
+			}
+			finally
+			{
+				Drop(pulse);
+			}
+		}
+	}
+}
