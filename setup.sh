@@ -30,7 +30,7 @@ fi
 
 if [ ! -d "$RUN/Windows" ]; then
 	mkdir -p "$RUN"
-	cp -r "$ROOT/stubs/Windows" "$RUN/Windows"
+	cp -r "$ROOT/src/bin/Debug/net48/Windows" "$RUN/Windows"
 fi
 export SystemRoot="$RUN/Windows" SystemDrive="$RUN" MONO_REGISTRY_PATH="$RUN/registry"
 export ProgramFiles="$RUN/Program Files" WINDOWS_VERSION="${WINDOWS_VERSION:-6.3}"

@@ -16,7 +16,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 {
 	public class DatabaseTests
 	{
-		static PropertyBag Bag(string webSiteUrl, string existingPulseDatabase)
+		internal static PropertyBag Bag(string webSiteUrl, string existingPulseDatabase)
 		{
 			PropertyBag bag = new PropertyBag('/');
 			bag["WebSite"] = "Default Web Site";
@@ -59,12 +59,12 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			return TestHost.Sql(pulseDatabase, "SELECT \"Id\", \"Value\" FROM \"Settings\"").ToDictionary(r => new Guid((string)r[0]), r => r[1] as string);
 		}
 
-		static bool Exists(string database)
+		internal static bool Exists(string database)
 		{
 			return TestHost.Sql(null, "SELECT datname FROM pg_database").Any(r => (string)r[0] == database);
 		}
 
-		static void Drop(params string[] databases)
+		internal static void Drop(params string[] databases)
 		{
 			foreach (string database in databases.Where(d => d != null))
 				TestHost.Sql(null, "DROP DATABASE IF EXISTS \"" + database + "\" WITH (FORCE)");

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using TELTATRO.CoreKit;
 using Xunit;
 
@@ -10,12 +8,8 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 		[Fact]
 		public void RunLogsMissingInstallersAndGoesOnAndSkipsAnInstalledMvc()
 		{
-			string root = TestHost.ResetWindows();
-			string programFiles = GlobalVariables.Is64BitMachine ? "ProgramFiles(x86)" : "ProgramFiles";
-			Environment.SetEnvironmentVariable(programFiles, Path.Combine(root, "Program Files"));
-			string mvc2 = Path.Combine(root, "Program Files", "Microsoft ASP.NET", "ASP.NET MVC 2", "Assemblies");
-			Directory.CreateDirectory(mvc2);
-			File.WriteAllText(Path.Combine(mvc2, "System.Web.Mvc.dll"), string.Empty);
+			TestHost.ResetWindows();
+			TestHost.InstallMvc(2);
 			ExecContext context = new ExecContext();
 
 			bool result = new MvcInstallerController(context).Run();

@@ -18,14 +18,22 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 	static class TestHost
 	{
 		/// <summary>
-		/// Points this process at a new copy of the Windows folder stand-in and empties the registry keys the jobs use.
+		/// Points this process at a new copy of the Windows folder stand-in, empties the registry keys the jobs use,
+		/// and removes the web.config files an earlier install wrote into the Pulse folder beside the program.
 		/// </summary>
 		public static string ResetWindows()
 		{
+			string payload = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pulse");
+			if (Directory.Exists(payload))
+			{
+				Directory.Delete(payload, true);
+			}
 			string root = Path.Combine(Path.GetTempPath(), "pulse-test-" + Guid.NewGuid().ToString("N"));
 			CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Windows"), Path.Combine(root, "Windows"));
 			Environment.SetEnvironmentVariable("SystemRoot", Path.Combine(root, "Windows"));
 			Environment.SetEnvironmentVariable("SystemDrive", root);
+			Environment.SetEnvironmentVariable("ProgramFiles", Path.Combine(root, "Program Files"));
+			Environment.SetEnvironmentVariable("ProgramFiles(x86)", Path.Combine(root, "Program Files (x86)"));
 			Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\TorbeTra", false);
 			Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Services", false);
 			return root;
@@ -67,6 +75,17 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 		public static string IisConfigPath
 		{
 			get { return Path.Combine(Environment.GetEnvironmentVariable("SystemRoot"), "system32", "inetsrv", "config", "applicationHost.config"); }
+		}
+
+		/// <summary>
+		/// Lays the assembly that tells ASP.NET MVC of that version is installed.
+		/// </summary>
+		public static void InstallMvc(int version)
+		{
+			string programFiles = Environment.GetEnvironmentVariable(TELTATRO.CoreKit.GlobalVariables.Is64BitMachine ? "ProgramFiles(x86)" : "ProgramFiles");
+			string folder = Path.Combine(programFiles, "Microsoft ASP.NET", "ASP.NET MVC " + version, "Assemblies");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(Path.Combine(folder, "System.Web.Mvc.dll"), string.Empty);
 		}
 
 		public static void ChangeIisConfig(Action<XElement> change)

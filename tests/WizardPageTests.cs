@@ -1,7 +1,11 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using System.Diagnostics;
+using System.Linq;
 using TELTATRO.CoreKit;
+using TELTATRO.LiveHelpServerKit;
+using TELTATRO.SqlKit;
 using Xunit;
 
 namespace TELTATRO.InstallFeedbackServerKit.Tests
@@ -131,6 +135,108 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 				Assert.Equal(true, wizard.AcceptPropertyBag["DatabaseOptionCreateNew"]);
 				Assert.Equal(false, wizard.AcceptPropertyBag["DatabaseOptionUseExisting"]);
 				Assert.Equal("Admin-Secret1", wizard.AcceptPropertyBag["AdminPassword"]);
+			}
+		}
+
+		static List<string> Nodes(TreeNodeCollection nodes)
+		{
+			List<string> texts = new List<string>();
+			foreach (TreeNode node in nodes)
+			{
+				texts.Add(node.Text);
+				texts.AddRange(Nodes(node.Nodes));
+			}
+			return texts;
+		}
+
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void PreviewListsMissingComponentsTheDatabaseChoiceAndTheAuthentication(bool installedAndExisting)
+		{
+			TestHost.ResetWindows();
+			PropertyBag bag = DatabaseTests.Bag("http://localhost:80/Pulse/", installedAndExisting ? "Pulse_7d3c" : null);
+			bag["DatabaseOptionCreateNew"] = !installedAndExisting;
+			if (installedAndExisting)
+			{
+				new RabbitMQInstallerController(new ExecContext()).Run();
+				TestHost.InstallMvc(2);
+				TestHost.InstallMvc(3);
+				bag["SqlServerAuthenticationType"] = SqlHelpers.SqlAuthenticationType.WindowsAuthentication;
+				bag["SqlServerDomain"] = "PULSE";
+				bag["SqlServerUsername"] = "svc-pulse";
+			}
+			List<string> nodes = null;
+
+			using (FeedbackServerSetupWizardDialog wizard = new FeedbackServerSetupWizardDialog())
+			{
+				foreach (string key in new[] { "DatabaseOptionCreateNew", "DatabaseOptionUseExisting", "DatabaseOptionSelectedID", "SqlServerAuthenticationType", "SqlServerDomain", "SqlServerUsername", "SqlServerName" })
+					wizard.AcceptPropertyBag[key] = bag[key];
+				TestHost.Modal(() => wizard.Run(null), form =>
+				{
+					wizard.SelectPage("Preview");
+					nodes = Nodes(TestHost.Find<TreeView>(wizard, "mSettings").Nodes);
+					wizard.Close();
+				});
+			}
+
+			string[] missing = { "Required Components", "Start RabbitMQ Service", "Install MVC 2", "Install MVC 3" };
+			Assert.Contains("SQL Server - localhost", nodes);
+			if (installedAndExisting)
+			{
+				Assert.Empty(nodes.Intersect(missing));
+				Assert.Contains("Use Existing Database - Pulse_7d3c", nodes);
+				Assert.Contains("SQL Authentication - Windows", nodes);
+				Assert.Contains("Windows Username - svc-pulse", nodes);
+			}
+			else
+			{
+				Assert.Equal(missing, nodes.Intersect(missing));
+				Assert.Contains("Create New Database", nodes);
+				Assert.Contains("SQL Authentication - SQL", nodes);
+			}
+		}
+
+		[Fact]
+		public void InstallStatusPageRunsTheInstallAndReachesTheEndWithItsResult()
+		{
+			TestHost.ResetWindows();
+			PropertyBag bag = DatabaseTests.Bag("http://localhost:80/Pulse/", null);
+			string heading = null, log = null, saved = null;
+			FeedbackServerWebSiteConfiguration configuration = null;
+
+			using (FeedbackServerSetupWizardDialog wizard = new FeedbackServerSetupWizardDialog())
+			{
+				foreach (string key in new[] { "WebSite", "WebSiteUrl", "SqlServerName", "SqlServerInfo", "SqlServerFileLocation", "SqlServerAuthenticationType", "SqlServerUsername", "SqlServerPassword", "SqlManualAuthentication", "AdminPassword" })
+					wizard.AcceptPropertyBag[key] = bag[key];
+				try
+				{
+					TestHost.Modal(() => wizard.Run(null), form =>
+					{
+						wizard.SelectPage("InstallStatus");
+						Stopwatch clock = Stopwatch.StartNew();
+						while (!IsShown(wizard, "FeedbackServerSetupDoneDialog") && clock.Elapsed.TotalSeconds < 60)
+						{
+							System.Windows.Forms.Application.DoEvents();
+							System.Threading.Thread.Sleep(20);
+						}
+						heading = Text(wizard, "mHeading");
+						log = Text(wizard, "mLog");
+						TestHost.Click(wizard, "mFinish");
+					});
+					configuration = wizard.FeedbackServerWebSiteConfiguration;
+					saved = new FeedbackServerWebSiteConfiguration("Default Web Site", "/").SQLServer;
+				}
+				finally
+				{
+					if (configuration != null)
+						DatabaseTests.Drop(configuration.DatabaseName, configuration.PulseDatabaseName);
+				}
+
+				Assert.Equal("Pulse Configuration Complete", heading);
+				Assert.Equal(true, wizard.PropertyBag["InstallCompleted"]);
+				Assert.Contains("Installing Pulse Database...", log);
+				Assert.Equal(TestHost.SqlServer, saved);
 			}
 		}
 
