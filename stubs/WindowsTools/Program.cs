@@ -1,6 +1,6 @@
 // Stand-in for the Windows-side tools that the installer runs. One program that acts as the tool it was started as:
-// RabbitMQ's rabbitmq-service.bat (install, start, stop, remove the RabbitMQ service) and IIS's appcmd.exe
-// (unlock config). Services live where Windows records them (HKLM\SYSTEM\CurrentControlSet\Services), IIS in
+// RabbitMQ's rabbitmq-service.bat (install, start, stop, remove the RabbitMQ service), IIS's appcmd.exe
+// (unlock config), the Erlang R15B01 installer otp_win32_R15B01.exe (/S /D=folder) and its Uninstall.exe (/S). Services live where Windows records them (HKLM\SYSTEM\CurrentControlSet\Services), IIS in
 // %SystemRoot%\system32\inetsrv\config\applicationHost.config. Exit code 0 on success.
 using System;
 using System.IO;
@@ -15,6 +15,7 @@ namespace WindowsTools
 	{
 		const string RabbitMQService = @"SYSTEM\CurrentControlSet\Services\RabbitMQ";
 		const string RabbitMQErlSrv = @"SOFTWARE\Ericsson\Erlang\ErlSrv\1.1\RabbitMQ";
+		const string Erlang = @"SOFTWARE\Ericsson\Erlang\5.9.1";
 		static readonly string[] msSections =
 		{
 			"system.webServer/security/authentication/anonymousAuthentication",
@@ -30,6 +31,10 @@ namespace WindowsTools
 					return RabbitMQ(args.Length > 0 ? args[0] : string.Empty);
 				case "appcmd.exe":
 					return AppCmd(args);
+				case "otp_win32_r15b01.exe":
+					return InstallErlang(args);
+				case "uninstall.exe":
+					return UninstallErlang(args);
 				default:
 					return Fail("Unknown tool: " + name);
 			}
@@ -73,6 +78,36 @@ namespace WindowsTools
 				}
 			}
 			Console.WriteLine("RabbitMQ: {0} done", verb);
+			return 0;
+		}
+
+		/// <summary>
+		/// Records Erlang 5.9.1 and its folder where Erlang's installer does, and leaves Uninstall.exe in that folder.
+		/// </summary>
+		static int InstallErlang(string[] args)
+		{
+			string folder = args.Where(a => a.StartsWith("/D=")).Select(a => a.Substring(3)).FirstOrDefault();
+			if (!args.Contains("/S") || folder == null)
+				return Fail("Usage: otp_win32_R15B01.exe /S /D=folder");
+			Directory.CreateDirectory(folder);
+			File.Copy(Assembly.GetEntryAssembly().Location, Path.Combine(folder, "Uninstall.exe"), true);
+			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Erlang))
+			{
+				key.SetValue(string.Empty, folder);
+				key.Flush();
+			}
+			Console.WriteLine("Erlang R15B01 installed in {0}", folder);
+			return 0;
+		}
+
+		static int UninstallErlang(string[] args)
+		{
+			if (!args.Contains("/S"))
+				return Fail("Usage: Uninstall.exe /S");
+			if (Registry.LocalMachine.OpenSubKey(Erlang) == null)
+				return Fail("Erlang R15B01 is not installed");
+			Registry.LocalMachine.DeleteSubKeyTree(Erlang);
+			Console.WriteLine("Erlang R15B01 uninstalled");
 			return 0;
 		}
 

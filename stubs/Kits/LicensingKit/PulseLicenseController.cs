@@ -1,5 +1,7 @@
-// Stand-in for the maker's TELTATRO.LicensingKit: only the members this project calls.
+// Stand-in for the maker's TELTATRO.LicensingKit: only the members this project calls. There is no licence server
+// here: PulseLicenseController is a plain stand-in whose server refuses every request.
 using System;
+using System.IO;
 
 namespace TELTATRO.LicensingKit
 {
@@ -9,22 +11,27 @@ namespace TELTATRO.LicensingKit
 
 		public static string LicenseDataFilePath
 		{
-			get { throw new NotImplementedException(); }
+			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "TorbeTra", "Pulse", "License.dat"); }
 		}
 	}
 
 	public class PulseLicenseController
 	{
+		readonly string mTitle;
+
 		public PulseLicenseController(string title, bool machineWide, string licenseDataFilePath, bool silent)
 		{
-			throw new NotImplementedException();
+			mTitle = title;
 		}
 
 		public string KeyVersion { get; set; }
 
+		/// <summary>
+		/// Asks the licence server to release this machine's activation: it always refuses.
+		/// </summary>
 		public void ReleaseActivation()
 		{
-			throw new NotImplementedException();
+			throw new InvalidOperationException(string.Format("The licence server refused to release the activation of {0} (key version {1}).", mTitle, KeyVersion));
 		}
 	}
 }
