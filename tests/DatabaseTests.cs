@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -67,17 +68,25 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 		internal static void Drop(params string[] databases)
 		{
 			foreach (string database in databases.Where(d => d != null))
+			{
 				TestHost.Sql(null, "DROP DATABASE IF EXISTS \"" + database + "\" WITH (FORCE)");
+				TestHost.Sql(null, "DROP TABLESPACE IF EXISTS \"" + database + "\"");
+			}
 		}
 
 		[Fact]
 		public void DatabaseStepsFillNewDatabasesAndThenTakeAnExistingOne()
 		{
-			TestHost.ResetWindows();
+			string location = Path.Combine(TestHost.ResetWindows(), "sqldata");
+			Directory.CreateDirectory(location);
+			PropertyBag bag = Bag("http://localhost:80/Pulse/", null);
+			bag["SqlServerFileLocation"] = location;
 			string feedback, pulse, feedbackAgain, pulseAgain;
-			Assert.True(RunDatabaseSteps(new InstallFeedbackServerController(new ExecContext(), Bag("http://localhost:80/Pulse/", null)), out feedback, out pulse));
+			Assert.True(RunDatabaseSteps(new InstallFeedbackServerController(new ExecContext(), bag), out feedback, out pulse));
 			try
 			{
+				Assert.True(Exists(feedback) && Exists(pulse));
+				Assert.All(new[] { feedback, pulse }, name => Assert.NotEmpty(Directory.GetFiles(Path.Combine(location, name), "*", SearchOption.AllDirectories)));
 				Dictionary<Guid, string> settings = Settings(pulse);
 				Assert.Equal("http://localhost:80/Pulse/", settings[PulseGuids.smPulseUrl]);
 				Assert.Equal("smtp.example", settings[PulseGuids.smPulseSmtpServer]);

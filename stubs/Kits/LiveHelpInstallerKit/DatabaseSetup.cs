@@ -1,6 +1,7 @@
 // Stand-in for the maker's TELTATRO.LiveHelpInstallerKit: what both database creators do on the server and in the registry.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Microsoft.Win32;
 using TELTATRO.CoreKit;
 using TELTATRO.SqlKit;
@@ -10,7 +11,8 @@ namespace TELTATRO.LiveHelpInstallerKit
 	static class DatabaseSetup
 	{
 		/// <summary>
-		/// Creates the database unless it is there: in a tablespace at the location when that is not the server's data folder.
+		/// Creates the database unless it is there: when the location is not the server's data folder, in a tablespace of
+		/// its own in a folder named after it inside the location, which belongs to the server's account as the data folder does.
 		/// </summary>
 		public static void CreateDatabase(DatabaseWrapper server, string name, Url location, ExecContext context)
 		{
@@ -23,17 +25,28 @@ namespace TELTATRO.LiveHelpInstallerKit
 			string tablespace = string.Empty;
 			if (location != null && location.NormalizedFolderPath != new Url(dataPath).NormalizedFolderPath)
 			{
-				server.Execute(string.Format("CREATE TABLESPACE {0} LOCATION {1}", Quote(name), Literal(location.ToFileSystemPath())));
+				string folder = location.AddFolder(name).ToFileSystemPath();
+				Directory.CreateDirectory(folder);
+				ProcessHelper.RunProcess(context, new Url("/bin/chown"), true, string.Format("--reference=\"{0}\" \"{1}\"", dataPath, folder));
+				server.Execute(string.Format("CREATE TABLESPACE {0} LOCATION {1}", Quote(name), Literal(folder)));
 				tablespace = " TABLESPACE " + Quote(name);
 			}
 			server.Execute("CREATE DATABASE " + Quote(name) + tablespace);
 			context.LogStandard(string.Format("Database {0} created", name));
 		}
 
+		/// <summary>
+		/// Drops the database, and its tablespace and folder when it has them.
+		/// </summary>
 		public static void DropDatabase(DatabaseWrapper server, string name)
 		{
+			string folder = server.Scalar("SELECT pg_tablespace_location(oid) FROM pg_tablespace WHERE spcname = @p0", name) as string;
 			server.Execute(string.Format("DROP DATABASE IF EXISTS {0} WITH (FORCE)", Quote(name)));
 			server.Execute(string.Format("DROP TABLESPACE IF EXISTS {0}", Quote(name)));
+			if (folder != null)
+			{
+				Directory.Delete(folder);
+			}
 		}
 
 		/// <summary>
