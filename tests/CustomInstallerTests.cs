@@ -14,13 +14,14 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 		const string ErlangKey = @"SOFTWARE\Ericsson\Erlang\5.9.1";
 
 		/// <summary>
-		/// The custom action as Windows Installer sets it up, for an install folder holding the build's Tools, or nothing.
+		/// The custom action as Windows Installer sets it up, for an install folder (its name holds a space, as under Program
+		/// Files) holding the build's Tools, or nothing.
 		/// </summary>
 		static FeedbackServerCustomInstaller Installer(bool withTools, out string folder, out string log)
 		{
 			TestHost.ResetWindows();
 			Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Ericsson", false);
-			folder = Path.Combine(Path.GetTempPath(), "pulse-install-" + Guid.NewGuid().ToString("N"));
+			folder = Path.Combine(Path.GetTempPath(), "Pulse Server " + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			if (withTools)
 			{

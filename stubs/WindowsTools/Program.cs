@@ -83,10 +83,12 @@ namespace WindowsTools
 
 		/// <summary>
 		/// Records Erlang 5.9.1 and its folder where Erlang's installer does, and leaves Uninstall.exe in that folder.
+		/// As in every NSIS installer, /D= comes last, unquoted: all that follows it, spaces included, is the folder.
 		/// </summary>
 		static int InstallErlang(string[] args)
 		{
-			string folder = args.Where(a => a.StartsWith("/D=")).Select(a => a.Substring(3)).FirstOrDefault();
+			int at = Array.FindIndex(args, a => a.StartsWith("/D="));
+			string folder = at < 0 ? null : string.Join(" ", args.Skip(at)).Substring(3);
 			if (!args.Contains("/S") || folder == null)
 				return Fail("Usage: otp_win32_R15B01.exe /S /D=folder");
 			Directory.CreateDirectory(folder);
