@@ -43,7 +43,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 					features.SetAttributeValue("iis6MetabaseCompatibility", "false");
 			});
 			string status = null;
-			bool openAfterTryAgain = false;
+			DialogResult afterTryAgain = DialogResult.OK;
 			DialogResult cancelled = DialogResult.None;
 			DialogResult retried = DialogResult.None;
 
@@ -51,7 +51,8 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			{
 				status = TestHost.Find<Label>(form, label).Text;
 				TestHost.Click(form, "mOK");
-				openAfterTryAgain = form.Visible;
+				// a refused close takes the dialog's result back to None; Mono leaves the form visible either way
+				afterTryAgain = form.DialogResult;
 				TestHost.Click(form, "mCancel");
 			});
 			TestHost.Modal(() => retried = CheckInstalledComponentsDialog.Run(), form =>
@@ -61,7 +62,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			});
 
 			Assert.Equal(shown, status);
-			Assert.True(openAfterTryAgain);
+			Assert.Equal(DialogResult.None, afterTryAgain);
 			Assert.Equal(DialogResult.Cancel, cancelled);
 			Assert.Equal(DialogResult.OK, retried);
 		}

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Configuration.Install;
 using System.IO;
-using Microsoft.Win32;
 using TELTATRO.CoreKit;
 using Registry = Microsoft.Win32.Registry;
 using Xunit;
@@ -39,14 +38,25 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			return installer;
 		}
 
+		/// <summary>
+		/// Install, then Commit with the state Install saved, as Windows Installer runs an install.
+		/// </summary>
+		static IDictionary InstallAndCommit(FeedbackServerCustomInstaller installer)
+		{
+			IDictionary state = new Hashtable();
+			installer.Install(state);
+			installer.Commit(state);
+			return state;
+		}
+
 		[Fact]
 		public void CommitInstallsErlangAndLeavesWifToWindowsFeaturesOnWindows81()
 		{
 			string folder, log;
 			FeedbackServerCustomInstaller installer = Installer(true, out folder, out log);
 
-			installer.Commit(new Hashtable());
-			installer.Commit(new Hashtable());
+			InstallAndCommit(installer);
+			InstallAndCommit(installer);
 
 			string logged = File.ReadAllText(log);
 			Assert.Contains("Erlang install status: True", logged);
@@ -61,28 +71,37 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			string folder, log;
 			FeedbackServerCustomInstaller installer = Installer(false, out folder, out log);
 
-			InstallException error = Assert.Throws<InstallException>(() => installer.Commit(new Hashtable()));
+			InstallException error = Assert.Throws<InstallException>(() => InstallAndCommit(installer));
 
 			Assert.Equal("Error installing Erlang", error.Message);
 			Assert.Contains("Erlang path not found: ", File.ReadAllText(log));
 		}
 
-		[Fact]
-		public void UninstallRemovesTheServicesAndErlangLogsTheRefusedDeactivationAndDeletesTheFolder()
+		/// <summary>
+		/// Both take back what the install and the wizard set up: RabbitMQ, Erlang, the licence and the folder; only
+		/// Uninstall also removes the services of both databases.
+		/// </summary>
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void RollbackAndUninstallRemoveRabbitMQAndErlangLogTheRefusedDeactivationAndDeleteTheFolder(bool uninstall)
 		{
 			string folder, log;
 			FeedbackServerCustomInstaller installer = Installer(true, out folder, out log);
-			installer.Commit(new Hashtable());
+			IDictionary state = InstallAndCommit(installer);
 			new RabbitMQInstallerController(new ExecContext()).Run();
 			Registry.LocalMachine.CreateSubKey(WindowsServiceHelpers.ServicesKey + "PulseFeedbackServer").Close();
 			Registry.LocalMachine.CreateSubKey(WindowsServiceHelpers.ServicesKey + "PulseServer").Close();
 
-			installer.Uninstall(new Hashtable());
+			if (uninstall)
+				installer.Uninstall(state);
+			else
+				installer.Rollback(state);
 
 			string logged = File.ReadAllText(log);
 			Assert.False(WindowsServiceHelpers.DoesServiceExist("RabbitMQ"));
-			Assert.False(WindowsServiceHelpers.DoesServiceExist("PulseFeedbackServer"));
-			Assert.False(WindowsServiceHelpers.DoesServiceExist("PulseServer"));
+			Assert.Equal(!uninstall, WindowsServiceHelpers.DoesServiceExist("PulseFeedbackServer"));
+			Assert.Equal(!uninstall, WindowsServiceHelpers.DoesServiceExist("PulseServer"));
 			Assert.Contains("The licence server refused to release the activation of TorbeTra Pulse", logged);
 			Assert.Contains("Uninstall Erlang status: True", logged);
 			Assert.Null(Registry.LocalMachine.OpenSubKey(ErlangKey));
@@ -93,15 +112,10 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 		[InlineData("6.3", true, "WIF can not be installed by the installer.")]
 		[InlineData("6.1", false, "WIF installer not found: ")]
 		[InlineData("5.1", false, "WIF can not be installed on this platform")]
-		public void WifAndVisualCppFollowTheWindowsVersionAndTheRegistry(string windowsVersion, bool wifResult, string wifLog)
+		public void WifFollowsTheWindowsVersion(string windowsVersion, bool wifResult, string wifLog)
 		{
 			string folder, log;
 			FeedbackServerCustomInstaller installer = Installer(true, out folder, out log);
-			string vcRedist = @"SOFTWARE\Microsoft\VisualStudio\10.0\VC\VCRedist\x86";
-			Registry.LocalMachine.DeleteSubKeyTree(vcRedist, false);
-			bool vcBefore = installer.IsVc2k10Installed();
-			using (RegistryKey key = Registry.LocalMachine.CreateSubKey(vcRedist))
-				key.SetValue("Installed", 1);
 			string saved = Environment.GetEnvironmentVariable("WINDOWS_VERSION");
 			Environment.SetEnvironmentVariable("WINDOWS_VERSION", windowsVersion);
 			try
@@ -114,8 +128,6 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			}
 
 			Assert.Contains(wifLog, File.ReadAllText(log));
-			Assert.False(vcBefore);
-			Assert.True(installer.IsVc2k10Installed());
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -43,16 +42,13 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 		}
 
 		/// <summary>
-		/// Runs the controller's own steps in the order Install() runs them; true when both database steps succeed.
+		/// Installs as the InstallStatus page does, and fails with the install's log when it does not succeed.
 		/// </summary>
-		static bool RunDatabaseSteps(InstallFeedbackServerController controller, out string feedbackDatabase, out string pulseDatabase)
+		static FeedbackServerWebSiteConfiguration Install(PropertyBag bag)
 		{
-			Func<string, object> call = name => typeof(InstallFeedbackServerController).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(controller, null);
-			call("SetupFromBag");
-			bool success = (bool)call("InstallDatabase") && (bool)call("InstallPulseDatabase");
-			feedbackDatabase = (string)typeof(InstallFeedbackServerController).GetProperty("DatabaseName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
-			pulseDatabase = (string)typeof(InstallFeedbackServerController).GetProperty("PulseDatabaseName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller);
-			return success;
+			InstallFeedbackServerController controller = new InstallFeedbackServerController(new ExecContext(), bag);
+			Assert.True(controller.Install(), string.Join(Environment.NewLine, controller.ExecContext.Messages));
+			return controller.FeedbackServerWebSiteConfiguration;
 		}
 
 		static Dictionary<Guid, string> Settings(string pulseDatabase)
@@ -60,9 +56,14 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			return TestHost.Sql(pulseDatabase, "SELECT \"Id\", \"Value\" FROM \"Settings\"").ToDictionary(r => new Guid((string)r[0]), r => r[1] as string);
 		}
 
+		internal static List<string> Databases()
+		{
+			return TestHost.Sql(null, "SELECT datname FROM pg_database").Select(r => (string)r[0]).ToList();
+		}
+
 		internal static bool Exists(string database)
 		{
-			return TestHost.Sql(null, "SELECT datname FROM pg_database").Any(r => (string)r[0] == database);
+			return Databases().Contains(database);
 		}
 
 		internal static void Drop(params string[] databases)
@@ -81,8 +82,8 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			Directory.CreateDirectory(location);
 			PropertyBag bag = Bag("http://localhost:80/Pulse/", null);
 			bag["SqlServerFileLocation"] = location;
-			string feedback, pulse, feedbackAgain, pulseAgain;
-			Assert.True(RunDatabaseSteps(new InstallFeedbackServerController(new ExecContext(), bag), out feedback, out pulse));
+			FeedbackServerWebSiteConfiguration configuration = Install(bag);
+			string feedback = configuration.DatabaseName, pulse = configuration.PulseDatabaseName;
 			try
 			{
 				Assert.True(Exists(feedback) && Exists(pulse));
@@ -106,12 +107,12 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 				Assert.Single(TestHost.Sql(feedback, "SELECT 1 FROM \"EmailTemplates\" WHERE \"Name\" = 'Registration'"));
 				Assert.Equal("Default Web Site", Registry.TorbeTraSharedLocalMachine.GetString("PulseServerWebSite", null));
 				Assert.Equal(TestHost.SqlServer, Registry.TorbeTraSharedLocalMachine.GetString("PulseServerSQLServer", null));
-				Assert.True(WindowsServiceHelpers.DoesServiceExist("PulseFeedbackServer"));
+				Assert.Equal(feedback, Microsoft.Win32.Registry.LocalMachine.OpenSubKey(WindowsServiceHelpers.ServicesKey + "PulseFeedbackServer").GetValue("Database"));
 
-				Assert.True(RunDatabaseSteps(new InstallFeedbackServerController(new ExecContext(), Bag("http://pulse.example:8080/Pulse/", pulse)), out feedbackAgain, out pulseAgain));
+				FeedbackServerWebSiteConfiguration again = Install(Bag("http://pulse.example:8080/Pulse/", pulse));
 				Dictionary<Guid, string> kept = Settings(pulse);
-				Assert.Equal(feedback, feedbackAgain);
-				Assert.Equal(pulse, pulseAgain);
+				Assert.Equal(feedback, again.DatabaseName);
+				Assert.Equal(pulse, again.PulseDatabaseName);
 				Assert.Equal("http://pulse.example:8080/Pulse/", kept[PulseGuids.smPulseUrl]);
 				Assert.Equal(settings[PulseGuids.smPulseAuthenticationKey], kept[PulseGuids.smPulseAuthenticationKey]);
 			}
@@ -133,14 +134,18 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			if (existing)
 				TestHost.Sql(null, "CREATE DATABASE \"" + existingPulse + "\"");
 			TestHost.Sql(broken, "CREATE TABLE \"Settings\" (\"Id\" text PRIMARY KEY, \"Value\" integer)");
-			while (TestHost.Sql(null, "SELECT 1 FROM pg_stat_activity WHERE datname = 'template1'").Count > 0)
+			for (int wait = 0; TestHost.Sql(null, "SELECT 1 FROM pg_stat_activity WHERE datname = 'template1'").Count > 0; wait++)
+			{
+				Assert.True(wait < 100, "template1 stays in use");
 				Thread.Sleep(100);
-			string feedback = null, pulse = null;
+			}
+			// an existing Pulse database keeps the feedback database of its Guid
+			string feedback = existing ? DatabaseCreator.DatabaseNamePrefix + existingPulse.Substring(PulseDatabaseCreator.DatabaseNamePrefix.Length) : null;
+			List<string> before = Databases();
 			try
 			{
-				Assert.False(RunDatabaseSteps(new InstallFeedbackServerController(new ExecContext(), Bag("http://localhost:80/Pulse/", existingPulse)), out feedback, out pulse));
-				Assert.Equal(existing, Exists(pulse));
-				Assert.Equal(existing, Exists(feedback));
+				Assert.False(new InstallFeedbackServerController(new ExecContext(), Bag("http://localhost:80/Pulse/", existingPulse)).Install());
+				Assert.Equal(before.Concat(existing ? new[] { feedback } : new string[0]).OrderBy(d => d), Databases().OrderBy(d => d));
 				Assert.False(WindowsServiceHelpers.DoesServiceExist("PulseFeedbackServer"));
 				Assert.False(WindowsServiceHelpers.DoesServiceExist("PulseServer"));
 			}
@@ -148,7 +153,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			{
 				if (!existing)
 					TestHost.Sql("template1", "DROP TABLE \"Settings\"");
-				Drop(feedback, pulse);
+				Drop(feedback, existingPulse);
 			}
 		}
 

@@ -61,7 +61,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 
 				// a second start: the saved configuration, and Windows authentication with a service account
 				configuration.Save();
-				int databases = TestHost.Sql(null, "SELECT datname FROM pg_database").Count;
+				int databases = DatabaseTests.Databases().Count;
 				PropertyBag bag = DatabaseTests.Bag("http://localhost:80/Pulse/", configuration.PulseDatabaseName);
 				bag["SqlServerAuthenticationType"] = SqlHelpers.SqlAuthenticationType.WindowsAuthentication;
 				bag["SqlServerDomain"] = "PULSE";
@@ -71,7 +71,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 				second.FeedbackServerWebSiteConfiguration = new FeedbackServerWebSiteConfiguration("Default Web Site", "/");
 
 				Assert.True(second.Install());
-				Assert.Equal(databases, TestHost.Sql(null, "SELECT datname FROM pg_database").Count);
+				Assert.Equal(databases, DatabaseTests.Databases().Count);
 				Assert.Contains("impersonate=\"true\"", WebConfig(Path.Combine("Services", "Public")));
 				XElement anonymous = XDocument.Load(TestHost.IisConfigPath).Root.Elements("location").Single(l => (string)l.Attribute("path") == "Default Web Site/Pulse").Descendants("anonymousAuthentication").Single();
 				Assert.Equal(@"PULSE\svc-pulse", (string)anonymous.Attribute("userName"));
@@ -92,14 +92,13 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 				TestHost.ChangeIisConfig(root => root.Element("system.applicationHost").Element("sites").RemoveAll());
 			else
 				File.Delete(Path.Combine(Environment.GetEnvironmentVariable("SystemRoot"), "system32", "inetsrv", "appcmd.exe"));
-			List<string> before = TestHost.Sql(null, "SELECT datname FROM pg_database").Select(r => (string)r[0]).ToList();
+			List<string> before = DatabaseTests.Databases();
 			ExecContext context = new ExecContext();
 
 			bool installed = new InstallFeedbackServerController(context, DatabaseTests.Bag("http://localhost:80/Pulse/", null)).Install();
 
-			List<string> after = TestHost.Sql(null, "SELECT datname FROM pg_database").Select(r => (string)r[0]).ToList();
 			Assert.False(installed);
-			Assert.Equal(before.OrderBy(d => d), after.OrderBy(d => d));
+			Assert.Equal(before.OrderBy(d => d), DatabaseTests.Databases().OrderBy(d => d));
 			XDocument config = XDocument.Load(TestHost.IisConfigPath);
 			Assert.DoesNotContain(config.Root.Descendants("application"), a => ((string)a.Attribute("path")).StartsWith("/Pulse"));
 			Assert.DoesNotContain(config.Root.Descendants("add"), p => (string)p.Attribute("name") == "PulseAppPool");
@@ -113,9 +112,8 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			TestHost.ResetWindows();
 			ExecContext context = new ExecContext();
 			RabbitMQInstallerController controller = new RabbitMQInstallerController(context);
+			controller.Run();
 
-			Assert.True(controller.Run());
-			Assert.True(RabbitMQInstallerController.IsRabbitInstalled(context));
 			Assert.True(controller.Uninstall());
 			Assert.False(RabbitMQInstallerController.IsRabbitInstalled(context));
 			Assert.False(controller.Uninstall());

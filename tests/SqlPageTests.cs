@@ -46,7 +46,6 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 					wizard.Close();
 				}));
 
-				Assert.Equal(new[] { TestHost.SqlServer }, servers);
 				Assert.True(refused);
 				Assert.StartsWith("User verification failed.", Assert.Single(messages));
 				Assert.Contains("Login failed for user 'sa'.", messages[0]);

@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using System.Diagnostics;
 using System.Linq;
 using TELTATRO.CoreKit;
+using TELTATRO.LiveHelpInstallerKit;
 using TELTATRO.LiveHelpServerKit;
 using TELTATRO.SqlKit;
 using Xunit;
@@ -202,12 +203,20 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 		{
 			TestHost.ResetWindows();
 			PropertyBag bag = DatabaseTests.Bag("http://localhost:80/Pulse/", null);
-			string heading = null, log = null, saved = null;
-			FeedbackServerWebSiteConfiguration configuration = null;
+			// a second start: the configuration that the first one saved names a feedback database that is there
+			string feedback = DatabaseCreator.DatabaseNamePrefix + "_" + System.Guid.NewGuid();
+			TestHost.Sql(null, "CREATE DATABASE \"" + feedback + "\"");
+			FeedbackServerWebSiteConfiguration configuration = new FeedbackServerWebSiteConfiguration("Default Web Site", "/");
+			configuration.SQLServer = TestHost.SqlServer;
+			configuration.DatabaseName = feedback;
+			configuration.SQLUsername = TestHost.SqlUser;
+			configuration.SQLPassword = TestHost.SqlPassword;
+			string heading = null, log = null;
 
 			using (FeedbackServerSetupWizardDialog wizard = new FeedbackServerSetupWizardDialog())
 			{
-				foreach (string key in new[] { "WebSite", "WebSiteUrl", "SqlServerName", "SqlServerInfo", "SqlServerFileLocation", "SqlServerAuthenticationType", "SqlServerUsername", "SqlServerPassword", "SqlManualAuthentication", "AdminPassword" })
+				wizard.FeedbackServerWebSiteConfiguration = configuration;
+				foreach (string key in new[] { "WebSite", "WebSiteUrl", "SqlServerName", "SqlServerInfo", "SqlServerAuthenticationType", "SqlServerUsername", "SqlServerPassword", "SqlManualAuthentication" })
 					wizard.AcceptPropertyBag[key] = bag[key];
 				try
 				{
@@ -224,19 +233,16 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 						log = Text(wizard, "mLog");
 						TestHost.Click(wizard, "mFinish");
 					});
-					configuration = wizard.FeedbackServerWebSiteConfiguration;
-					saved = new FeedbackServerWebSiteConfiguration("Default Web Site", "/").SQLServer;
 				}
 				finally
 				{
-					if (configuration != null)
-						DatabaseTests.Drop(configuration.DatabaseName, configuration.PulseDatabaseName);
+					DatabaseTests.Drop(feedback);
 				}
 
 				Assert.Equal("Pulse Configuration Complete", heading);
 				Assert.Equal(true, wizard.PropertyBag["InstallCompleted"]);
-				Assert.Contains("Installing Pulse Database...", log);
-				Assert.Equal(TestHost.SqlServer, saved);
+				Assert.Contains("Configuring ASP.NET 4", log);
+				Assert.Equal("http://localhost:80/Pulse/", new FeedbackServerWebSiteConfiguration("Default Web Site", "/").PulseServer);
 			}
 		}
 
