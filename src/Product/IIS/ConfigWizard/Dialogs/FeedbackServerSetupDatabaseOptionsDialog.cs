@@ -155,21 +155,21 @@ namespace TELTATRO.InstallFeedbackServerKit
 
 		private IContainer components = null;
 		private Label label1;
-		private Label label2;
 		private RadioButton mDatabaseOptionCreateNew;
 		private RadioButton mDatabaseOptionUseExisting;
 		private TextBox mDatabaseOptionSelectedID;
 		private Button mSelectDatabase;
+		private Label label2;
 		private TextBox mAdminPassword;
 
 		private void InitializeComponent()
 		{
 			this.label1 = new System.Windows.Forms.Label();
-			this.label2 = new System.Windows.Forms.Label();
 			this.mDatabaseOptionCreateNew = new System.Windows.Forms.RadioButton();
 			this.mDatabaseOptionUseExisting = new System.Windows.Forms.RadioButton();
 			this.mDatabaseOptionSelectedID = new System.Windows.Forms.TextBox();
 			this.mSelectDatabase = new System.Windows.Forms.Button();
+			this.label2 = new System.Windows.Forms.Label();
 			this.mAdminPassword = new System.Windows.Forms.TextBox();
 			this.SuspendLayout();
 			// 
@@ -178,6 +178,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.label1.Location = new System.Drawing.Point(12, 17);
 			this.label1.Name = "label1";
 			this.label1.Size = new System.Drawing.Size(499, 20);
+			this.label1.TabIndex = 0;
 			this.label1.Text = "Pulse keeps its communities and users in a Pulse database on the selected SQL Server.";
 			// 
 			// mDatabaseOptionCreateNew
@@ -186,17 +187,21 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mDatabaseOptionCreateNew.Checked = true;
 			this.mDatabaseOptionCreateNew.Location = new System.Drawing.Point(15, 45);
 			this.mDatabaseOptionCreateNew.Name = "mDatabaseOptionCreateNew";
+			this.mDatabaseOptionCreateNew.Size = new System.Drawing.Size(160, 17);
 			this.mDatabaseOptionCreateNew.TabIndex = 1;
 			this.mDatabaseOptionCreateNew.TabStop = true;
 			this.mDatabaseOptionCreateNew.Text = "Create a new Pulse database";
+			this.mDatabaseOptionCreateNew.UseVisualStyleBackColor = true;
 			// 
 			// mDatabaseOptionUseExisting
 			// 
 			this.mDatabaseOptionUseExisting.AutoSize = true;
 			this.mDatabaseOptionUseExisting.Location = new System.Drawing.Point(15, 71);
 			this.mDatabaseOptionUseExisting.Name = "mDatabaseOptionUseExisting";
+			this.mDatabaseOptionUseExisting.Size = new System.Drawing.Size(176, 17);
 			this.mDatabaseOptionUseExisting.TabIndex = 2;
 			this.mDatabaseOptionUseExisting.Text = "Use an existing Pulse database:";
+			this.mDatabaseOptionUseExisting.UseVisualStyleBackColor = true;
 			// 
 			// mDatabaseOptionSelectedID
 			// 
@@ -219,6 +224,8 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.label2.AutoSize = true;
 			this.label2.Location = new System.Drawing.Point(12, 141);
 			this.label2.Name = "label2";
+			this.label2.Size = new System.Drawing.Size(112, 13);
+			this.label2.TabIndex = 5;
 			this.label2.Text = "PulseAdmin password:";
 			// 
 			// mAdminPassword
@@ -227,7 +234,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mAdminPassword.Name = "mAdminPassword";
 			this.mAdminPassword.PasswordChar = '*';
 			this.mAdminPassword.Size = new System.Drawing.Size(250, 20);
-			this.mAdminPassword.TabIndex = 5;
+			this.mAdminPassword.TabIndex = 6;
 			// 
 			// FeedbackServerSetupDatabaseOptionsDialog
 			// 

@@ -159,6 +159,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.label1.Location = new System.Drawing.Point(12, 12);
 			this.label1.Name = "label1";
 			this.label1.Size = new System.Drawing.Size(499, 20);
+			this.label1.TabIndex = 0;
 			this.label1.Text = "Please wait while Pulse is configured. This may take a few minutes.";
 			// 
 			// mStatus
@@ -166,6 +167,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mStatus.Location = new System.Drawing.Point(12, 38);
 			this.mStatus.Name = "mStatus";
 			this.mStatus.Size = new System.Drawing.Size(499, 18);
+			this.mStatus.TabIndex = 1;
 			// 
 			// mProgress
 			// 
@@ -174,7 +176,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mProgress.Location = new System.Drawing.Point(15, 60);
 			this.mProgress.Name = "mProgress";
 			this.mProgress.Size = new System.Drawing.Size(496, 20);
-			this.mProgress.TabIndex = 1;
+			this.mProgress.TabIndex = 2;
 			// 
 			// mLog
 			// 
@@ -187,7 +189,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mLog.ReadOnly = true;
 			this.mLog.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
 			this.mLog.Size = new System.Drawing.Size(496, 200);
-			this.mLog.TabIndex = 2;
+			this.mLog.TabIndex = 3;
 			// 
 			// FeedbackServerSetupInstallStatusDialog
 			// 

@@ -87,33 +87,33 @@ namespace TELTATRO.InstallFeedbackServerKit
 
 		private IContainer components = null;
 		private Label label1;
-		private Label label2;
-		private Label label3;
-		private Label label4;
-		private Label label5;
-		private Label label6;
 		private TextBox mSmtpServer;
+		private Label label2;
 		private TextBox mSmtpPort;
 		private CheckBox mSmtpEnableSSL;
+		private Label label3;
 		private TextBox mSmtpUserName;
+		private Label label4;
 		private TextBox mSmtpPassword;
+		private Label label5;
 		private TextBox mSmtpFromAddress;
+		private Label label6;
 		private TextBox mSmtpDisplayName;
 
 		private void InitializeComponent()
 		{
 			this.label1 = new System.Windows.Forms.Label();
-			this.label2 = new System.Windows.Forms.Label();
-			this.label3 = new System.Windows.Forms.Label();
-			this.label4 = new System.Windows.Forms.Label();
-			this.label5 = new System.Windows.Forms.Label();
-			this.label6 = new System.Windows.Forms.Label();
 			this.mSmtpServer = new System.Windows.Forms.TextBox();
+			this.label2 = new System.Windows.Forms.Label();
 			this.mSmtpPort = new System.Windows.Forms.TextBox();
 			this.mSmtpEnableSSL = new System.Windows.Forms.CheckBox();
+			this.label3 = new System.Windows.Forms.Label();
 			this.mSmtpUserName = new System.Windows.Forms.TextBox();
+			this.label4 = new System.Windows.Forms.Label();
 			this.mSmtpPassword = new System.Windows.Forms.TextBox();
+			this.label5 = new System.Windows.Forms.Label();
 			this.mSmtpFromAddress = new System.Windows.Forms.TextBox();
+			this.label6 = new System.Windows.Forms.Label();
 			this.mSmtpDisplayName = new System.Windows.Forms.TextBox();
 			this.SuspendLayout();
 			// 
@@ -122,6 +122,8 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.label1.AutoSize = true;
 			this.label1.Location = new System.Drawing.Point(12, 20);
 			this.label1.Name = "label1";
+			this.label1.Size = new System.Drawing.Size(74, 13);
+			this.label1.TabIndex = 0;
 			this.label1.Text = "SMTP Server:";
 			// 
 			// mSmtpServer
@@ -136,6 +138,8 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.label2.AutoSize = true;
 			this.label2.Location = new System.Drawing.Point(12, 48);
 			this.label2.Name = "label2";
+			this.label2.Size = new System.Drawing.Size(29, 13);
+			this.label2.TabIndex = 2;
 			this.label2.Text = "Port:";
 			// 
 			// mSmtpPort
@@ -143,21 +147,25 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mSmtpPort.Location = new System.Drawing.Point(140, 45);
 			this.mSmtpPort.Name = "mSmtpPort";
 			this.mSmtpPort.Size = new System.Drawing.Size(60, 20);
-			this.mSmtpPort.TabIndex = 2;
+			this.mSmtpPort.TabIndex = 3;
 			// 
 			// mSmtpEnableSSL
 			// 
 			this.mSmtpEnableSSL.AutoSize = true;
 			this.mSmtpEnableSSL.Location = new System.Drawing.Point(220, 47);
 			this.mSmtpEnableSSL.Name = "mSmtpEnableSSL";
-			this.mSmtpEnableSSL.TabIndex = 3;
+			this.mSmtpEnableSSL.Size = new System.Drawing.Size(80, 17);
+			this.mSmtpEnableSSL.TabIndex = 4;
 			this.mSmtpEnableSSL.Text = "Enable SSL";
+			this.mSmtpEnableSSL.UseVisualStyleBackColor = true;
 			// 
 			// label3
 			// 
 			this.label3.AutoSize = true;
 			this.label3.Location = new System.Drawing.Point(12, 86);
 			this.label3.Name = "label3";
+			this.label3.Size = new System.Drawing.Size(61, 13);
+			this.label3.TabIndex = 5;
 			this.label3.Text = "User name:";
 			// 
 			// mSmtpUserName
@@ -165,13 +173,15 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mSmtpUserName.Location = new System.Drawing.Point(140, 83);
 			this.mSmtpUserName.Name = "mSmtpUserName";
 			this.mSmtpUserName.Size = new System.Drawing.Size(250, 20);
-			this.mSmtpUserName.TabIndex = 4;
+			this.mSmtpUserName.TabIndex = 6;
 			// 
 			// label4
 			// 
 			this.label4.AutoSize = true;
 			this.label4.Location = new System.Drawing.Point(12, 114);
 			this.label4.Name = "label4";
+			this.label4.Size = new System.Drawing.Size(56, 13);
+			this.label4.TabIndex = 7;
 			this.label4.Text = "Password:";
 			// 
 			// mSmtpPassword
@@ -180,13 +190,15 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mSmtpPassword.Name = "mSmtpPassword";
 			this.mSmtpPassword.PasswordChar = '*';
 			this.mSmtpPassword.Size = new System.Drawing.Size(250, 20);
-			this.mSmtpPassword.TabIndex = 5;
+			this.mSmtpPassword.TabIndex = 8;
 			// 
 			// label5
 			// 
 			this.label5.AutoSize = true;
 			this.label5.Location = new System.Drawing.Point(12, 152);
 			this.label5.Name = "label5";
+			this.label5.Size = new System.Drawing.Size(74, 13);
+			this.label5.TabIndex = 9;
 			this.label5.Text = "From address:";
 			// 
 			// mSmtpFromAddress
@@ -194,13 +206,15 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mSmtpFromAddress.Location = new System.Drawing.Point(140, 149);
 			this.mSmtpFromAddress.Name = "mSmtpFromAddress";
 			this.mSmtpFromAddress.Size = new System.Drawing.Size(250, 20);
-			this.mSmtpFromAddress.TabIndex = 6;
+			this.mSmtpFromAddress.TabIndex = 10;
 			// 
 			// label6
 			// 
 			this.label6.AutoSize = true;
 			this.label6.Location = new System.Drawing.Point(12, 180);
 			this.label6.Name = "label6";
+			this.label6.Size = new System.Drawing.Size(99, 13);
+			this.label6.TabIndex = 11;
 			this.label6.Text = "From display name:";
 			// 
 			// mSmtpDisplayName
@@ -208,7 +222,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			this.mSmtpDisplayName.Location = new System.Drawing.Point(140, 177);
 			this.mSmtpDisplayName.Name = "mSmtpDisplayName";
 			this.mSmtpDisplayName.Size = new System.Drawing.Size(250, 20);
-			this.mSmtpDisplayName.TabIndex = 7;
+			this.mSmtpDisplayName.TabIndex = 12;
 			// 
 			// FeedbackServerSetupSmtpDialog
 			// 
