@@ -169,6 +169,8 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			creator.SqlPassword = TestHost.SqlPassword;
 			creator.Run();
 			TestHost.Sql(pulse, "INSERT INTO \"Communities\" VALUES ('Support'); INSERT INTO \"Logins\" VALUES ('ann', NULL, 'Ann', 'Lee', 'ann@example.com')");
+			string empty = PulseDatabaseCreator.DatabaseNamePrefix + "_" + Guid.NewGuid();
+			TestHost.Sql(null, "CREATE DATABASE \"" + empty + "\"");
 			List<string> messages = new List<string>();
 			List<string> listed = new List<string>(), communities = new List<string>(), users = new List<string>();
 			string chosen = null;
@@ -187,11 +189,13 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 							ComboBox ids = TestHost.Find<ComboBox>(form, "mDatabaseIDs");
 							foreach (object item in ids.Items)
 								listed.Add(item.ToString());
+							ids.SelectedIndex = listed.IndexOf(empty.Substring(PulseDatabaseCreator.DatabaseNamePrefix.Length + 1));
 							ids.SelectedIndex = listed.IndexOf(pulse.Substring(PulseDatabaseCreator.DatabaseNamePrefix.Length + 1));
 							foreach (DataGridViewRow row in TestHost.Find<DataGridView>(form, "mDatabaseHelpSystems").Rows)
 								communities.Add((string)row.Cells[0].Value);
 							foreach (DataGridViewRow row in TestHost.Find<DataGridView>(form, "mDatabaseUsers").Rows)
 								users.Add(string.Format("{0} {1} <{2}>", row.Cells[0].Value, row.Cells[1].Value, row.Cells[2].Value));
+							Assert.True(TestHost.Find<Button>(form, "mOK").Enabled);
 							TestHost.Click(form, "mOK");
 							return;
 						}
@@ -203,7 +207,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 						wizard.Close();
 					}));
 
-					Assert.Empty(messages);
+					Assert.Equal("Error connecting to database: ", messages.Single().Substring(0, 30));
 					Assert.Contains(pulse.Substring(PulseDatabaseCreator.DatabaseNamePrefix.Length + 1), listed);
 					Assert.DoesNotContain(listed, name => name.StartsWith(DatabaseCreator.DatabaseNamePrefix));
 					Assert.Equal(new[] { "Support" }, communities);
@@ -215,7 +219,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 			}
 			finally
 			{
-				Drop(pulse);
+				Drop(pulse, empty);
 			}
 		}
 	}

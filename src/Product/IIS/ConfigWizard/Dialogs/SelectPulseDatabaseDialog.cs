@@ -279,7 +279,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			{
 				if (mDatabaseIDs.SelectedItem == null)
 				{
-					return string.Empty;
+					return null;
 				}
 				DialogItem item = mDatabaseIDs.SelectedItem as DialogItem;
 				return item.Value as string;
@@ -361,6 +361,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 					mDatabaseInfoTab.Enabled = false;
 					return;
 				}
+				mDatabaseInfoTab.Enabled = true;
 
 				List<DataGridViewRow> rows = users.ConvertAll<DataGridViewRow>(delegate(PulseUser user)
 				{
