@@ -444,7 +444,10 @@ namespace TELTATRO.InstallFeedbackServerKit
                 Log("Mvc2 install status: {0}", result);
 
                 // Mark MVC2 installed 
-                Registry.TorbeTraSharedLocalMachine.SetAttribute("PulseInstalledMVC2", true.ToString());
+                if (result)
+                {
+                    Registry.TorbeTraSharedLocalMachine.SetAttribute("PulseInstalledMVC2", true.ToString());
+                }
             }
             else
             {
@@ -469,7 +472,7 @@ namespace TELTATRO.InstallFeedbackServerKit
                 if (mvcExeUrl.DoesFileExist())
                 {
                     Log("Mvc2 uinstaller path found");
-                    string arg = "/x aspnetmvc2.msi /q";
+                    string arg = string.Format("/x \"{0}\" /q", mvcExeUrl.ToFileSystemPath());
                     ProcessHelper.RunProcess(ExecContext, new Url("msiexec"), false, arg);
                 }
                 else
@@ -516,7 +519,10 @@ namespace TELTATRO.InstallFeedbackServerKit
                 Log("Mvc3 install status: {0}", result);
 
                 // Mark MVC3 installed 
-                Registry.TorbeTraSharedLocalMachine.SetAttribute("PulseInstalledMVC3", true.ToString());
+                if (result)
+                {
+                    Registry.TorbeTraSharedLocalMachine.SetAttribute("PulseInstalledMVC3", true.ToString());
+                }
             }
             else
             {
@@ -541,7 +547,7 @@ namespace TELTATRO.InstallFeedbackServerKit
                 if (mvcExeUrl.DoesFileExist())
                 {
                     Log("Mvc3 uinstaller path found");
-                    string arg = "/x aspnetmvc3.msi /q";
+                    string arg = string.Format("/x \"{0}\" /q", mvcExeUrl.ToFileSystemPath());
                     ProcessHelper.RunProcess(ExecContext, new Url("msiexec"), false, arg);
                 }
                 else

@@ -46,7 +46,10 @@ namespace TELTATRO.InstallFeedbackServerKit
 				ExecContext.LogStandard(string.Format("MVC {0} install status: {1}", version, success));
 
 				// Mark MVC installed
-				Registry.TorbeTraSharedLocalMachine.SetAttribute(string.Format("PulseInstalledMVC{0}", version), true.ToString());
+				if (success)
+				{
+					Registry.TorbeTraSharedLocalMachine.SetAttribute(string.Format("PulseInstalledMVC{0}", version), true.ToString());
+				}
 			}
 			else
 			{

@@ -108,8 +108,9 @@ namespace TELTATRO.InstallFeedbackServerKit
 			{
 				return WindowsServiceHelpers.DoesServiceExist("RabbitMQ");
 			}
-			catch
+			catch (Exception ex)
 			{
+				context.LogException("Error looking for the RabbitMQ service: {0}", ex.Message);
 			}
 			return false;
 		}

@@ -427,7 +427,10 @@ namespace TELTATRO.InstallFeedbackServerKit
                     {
                         controller.UpdateLoginPassword("PulseAdmin", PasswordUtility.OneWayEncrypt(mAdminPassword));
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        ExecContext.LogException("Failed to set the PulseAdmin password: {0}", ex.Message);
+                    }
                 }
                 controller.UpdatePulseSetting(PulseGuids.smPulseSmtpServer, mSmtpServer);
                 controller.UpdatePulseSetting(PulseGuids.smPulseSmtpPort, mSmtpServerPort.ToString());
@@ -437,8 +440,8 @@ namespace TELTATRO.InstallFeedbackServerKit
 
                 //StaticNotificationEmailConfig
                 string notification = @"{""$type"":""Pulse.StaticNotificationEmailConfig, Pulse""," +
-                    @"""email"":""" + mSmtpFromAddress.Trim() + @"""," +//from email
-                    @"""displayName"":""" + mSmtpFromDisplayAddress.Trim() + @"""}";//display addres
+                    @"""email"":""" + System.Web.HttpUtility.JavaScriptStringEncode(mSmtpFromAddress.Trim()) + @"""," +//from email
+                    @"""displayName"":""" + System.Web.HttpUtility.JavaScriptStringEncode(mSmtpFromDisplayAddress.Trim()) + @"""}";//display addres
                 controller.UpdatePulseSetting(PulseGuids.smPulseEmailNotificationConfig, notification);
             }
             catch (Exception installException)
@@ -463,6 +466,8 @@ namespace TELTATRO.InstallFeedbackServerKit
                         uninstaller.ExecContext = ExecContext;
                         uninstaller.ServerName = mSqlServerName;
                         uninstaller.DatabaseName = DatabaseName;
+                        uninstaller.Username = databaseCreator.SqlUsername;
+                        uninstaller.Password = databaseCreator.SqlPassword;
                         uninstaller.UninstallDatabase();
                     }
                 }

@@ -207,7 +207,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 
             string domain = mDomain.Text.Trim(),
                     username = mUsername.Text.Trim(),
-                    password = mPassword.Text.Trim();
+                    password = mPassword.Text;
 
             if (mManualAuthentication.Checked)
             {
@@ -531,7 +531,7 @@ namespace TELTATRO.InstallFeedbackServerKit
             RootDialog.AcceptPropertyBag["SqlServerFileLocation"] = mLocation.Text;
             RootDialog.AcceptPropertyBag["SqlServerAuthenticationType"] = SqlAuthenticationType;
             RootDialog.AcceptPropertyBag["SqlServerUsername"] = mUsername.Text.Trim();
-            RootDialog.AcceptPropertyBag["SqlServerPassword"] = mPassword.Text.Trim();
+            RootDialog.AcceptPropertyBag["SqlServerPassword"] = mPassword.Text;
             RootDialog.AcceptPropertyBag["SqlServerDomain"] = mDomain.Text.Trim();
             RootDialog.AcceptPropertyBag["SqlManualAuthentication"] = mManualAuthentication.Checked;
 

@@ -96,7 +96,7 @@ namespace TELTATRO.InstallFeedbackServerKit
             if (authType == SqlHelpers.SqlAuthenticationType.SqlAuthentication)
             {
                 sqlNode.Nodes.Add(string.Format("{0} - {1}", "SQL Authentication", "SQL"));
-                sqlNode.Nodes.Add(string.Format("{0} - {1}", "SQL Username", string.Empty));
+                sqlNode.Nodes.Add(string.Format("{0} - {1}", "SQL Username", username));
                 sqlNode.Nodes.Add(string.Format("{0} - {1}", "SQL Password", string.Empty));
             }
             else
