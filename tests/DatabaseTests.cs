@@ -207,7 +207,7 @@ namespace TELTATRO.InstallFeedbackServerKit.Tests
 						wizard.Close();
 					}));
 
-					Assert.Equal("Error connecting to database: ", messages.Single().Substring(0, 30));
+					Assert.StartsWith("Error connecting to database: ", messages.Single());
 					Assert.Contains(pulse.Substring(PulseDatabaseCreator.DatabaseNamePrefix.Length + 1), listed);
 					Assert.DoesNotContain(listed, name => name.StartsWith(DatabaseCreator.DatabaseNamePrefix));
 					Assert.Equal(new[] { "Support" }, communities);
