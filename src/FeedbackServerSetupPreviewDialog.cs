@@ -134,29 +134,29 @@ namespace TELTATRO.InstallFeedbackServerKit
 
         private void SetupSMTPNode(TreeNode summaryNode)
         {
-            TreeNode dbNode = summaryNode.Nodes.Add("SMTP");
-            string sqlServer = (string)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpServer"), string.Empty);
-            string sqlLocation = (string)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpPort"), string.Empty);
+            TreeNode smtpNode = summaryNode.Nodes.Add("SMTP");
+            string smtpServer = (string)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpServer"), string.Empty);
+            string smtpPort = (string)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpPort"), string.Empty);
             bool enableSsl = (bool)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpEnableSSL"), false);
             string username = (string)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpUserName"), string.Empty);
             string password = (string)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpPassword"), string.Empty);
             string fromAddress = (string)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpFromAddress"), string.Empty);
             string displayName = (string)RootDialog.AcceptPropertyBag.TryGetProperty(new PropertyPath("SmtpDisplayName"), string.Empty);
 
-            dbNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Server", sqlServer));
-            dbNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Server Port", sqlLocation));
-            dbNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Enable SSL", enableSsl));
+            smtpNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Server", smtpServer));
+            smtpNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Server Port", smtpPort));
+            smtpNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Enable SSL", enableSsl));
             if (string.IsNullOrEmpty(username))
             {
-                dbNode.Nodes.Add("SMTP using Windows Authentication");
+                smtpNode.Nodes.Add("SMTP using Windows Authentication");
             }
             else
             {
-                dbNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Username", username));
-                dbNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Password", password));
+                smtpNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Username", username));
+                smtpNode.Nodes.Add(string.Format("{0} - {1}", "SMTP Password", password));
             }
-            dbNode.Nodes.Add(string.Format("{0} - {1}", "SMTP From Address", fromAddress));
-            dbNode.Nodes.Add(string.Format("{0} - {1}", "SMTP From Display Name", displayName));
+            smtpNode.Nodes.Add(string.Format("{0} - {1}", "SMTP From Address", fromAddress));
+            smtpNode.Nodes.Add(string.Format("{0} - {1}", "SMTP From Display Name", displayName));
         }
 
         #endregion "Creating the Settings Overview"
