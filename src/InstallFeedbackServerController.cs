@@ -30,7 +30,7 @@ namespace TELTATRO.InstallFeedbackServerKit
         private string mUsername = null;
         private string mPassword = null;
         private string mSqlServerName = null;
-        private string mSqlServerLocation = null;
+        private string mSqlServerFileLocation = null;
         private SqlHelpers.SqlAuthenticationType mSqlAuthenticationType = SqlHelpers.SqlAuthenticationType.Windows;
         private SqlServerInfo? mSqlServerInfo = null;
         private bool mSqlServerManualAuthentication = false;
@@ -40,7 +40,7 @@ namespace TELTATRO.InstallFeedbackServerKit
         private string mSmtpUsername;
         private string mSmtpPassword;
         private string mSmtpFromAddress;
-        private string mSmtpFromDisplayAddress;
+        private string mSmtpFromDisplayName;
         private bool mUseExistingDatabase = false;
         private string mAdminPassword;
         private PropertyBag mDialogBag = null;
@@ -155,7 +155,7 @@ namespace TELTATRO.InstallFeedbackServerKit
             }
             mSqlServerName = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerName"), string.Empty);
             mSqlServerInfo = (SqlServerInfo?)mDialogBag.TryGetProperty(new PropertyPath("SqlServerInfo"), null);
-            mSqlServerLocation = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerFileLocation"), string.Empty);
+            mSqlServerFileLocation = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerFileLocation"), string.Empty);
             mSqlAuthenticationType = (SqlHelpers.SqlAuthenticationType)mDialogBag.TryGetProperty(new PropertyPath("SqlServerAuthenticationType"), SqlHelpers.SqlAuthenticationType.Windows);
             mUsername = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerUsername"), string.Empty);
             mPassword = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerPassword"), string.Empty);
@@ -169,7 +169,7 @@ namespace TELTATRO.InstallFeedbackServerKit
             mSmtpUsername = (string)mDialogBag.TryGetProperty(new PropertyPath("SmtpUserName"), string.Empty);
             mSmtpPassword = (string)mDialogBag.TryGetProperty(new PropertyPath("SmtpPassword"), string.Empty);
             mSmtpFromAddress = (string)mDialogBag.TryGetProperty(new PropertyPath("SmtpFromAddress"), string.Empty);
-            mSmtpFromDisplayAddress = (string)mDialogBag.TryGetProperty(new PropertyPath("SmtpDisplayName"), string.Empty);
+            mSmtpFromDisplayName = (string)mDialogBag.TryGetProperty(new PropertyPath("SmtpDisplayName"), string.Empty);
 
             mUseExistingDatabase = (bool)mDialogBag.TryGetProperty(new PropertyPath("DatabaseOptionUseExisting"), false);
             if (mUseExistingDatabase)
@@ -293,7 +293,7 @@ namespace TELTATRO.InstallFeedbackServerKit
                 bool isDatabaseLocal = mSqlServerInfo.HasValue && mSqlServerInfo.Value.ServerLocation == SqlServerLocation.Local;
                 if (isDatabaseLocal)
                 {
-                    databaseCreator.DatabaseLocation = new Url(mSqlServerLocation);
+                    databaseCreator.DatabaseLocation = new Url(mSqlServerFileLocation);
                 }
                 else
                 {
@@ -383,7 +383,7 @@ namespace TELTATRO.InstallFeedbackServerKit
                 bool isDatabaseLocal = (mSqlServerInfo.HasValue && mSqlServerInfo.Value.ServerLocation == SqlServerLocation.Local);
                 if (isDatabaseLocal)
                 {
-                    databaseCreator.DatabaseLocation = new Url(mSqlServerLocation);
+                    databaseCreator.DatabaseLocation = new Url(mSqlServerFileLocation);
                 }
                 else
                 {
@@ -441,7 +441,7 @@ namespace TELTATRO.InstallFeedbackServerKit
                 //StaticNotificationEmailConfig
                 string notification = @"{""$type"":""Pulse.StaticNotificationEmailConfig, Pulse""," +
                     @"""email"":""" + System.Web.HttpUtility.JavaScriptStringEncode(mSmtpFromAddress.Trim()) + @"""," +//from email
-                    @"""displayName"":""" + System.Web.HttpUtility.JavaScriptStringEncode(mSmtpFromDisplayAddress.Trim()) + @"""}";//display addres
+                    @"""displayName"":""" + System.Web.HttpUtility.JavaScriptStringEncode(mSmtpFromDisplayName.Trim()) + @"""}";//display addres
                 controller.UpdatePulseSetting(PulseGuids.smPulseEmailNotificationConfig, notification);
             }
             catch (Exception installException)
@@ -515,7 +515,7 @@ namespace TELTATRO.InstallFeedbackServerKit
                 InstallVirtualDirectory(mWebSite, "Private", @"Pulse\Services", parentResourcePath.AddFolder(@"Services\Private"), "PulseAppPool", IisHelpers.AppPoolMode.Classic);
 
                 /* Set setting so non-standard credentials can be used to access the windowsAuthenticationRequester service */
-                ConfigureIIFeatureSettings(mWebSite);
+                ConfigureIisFeatureSettings(mWebSite);
             }
             catch (Exception ex)
             {
@@ -545,10 +545,10 @@ namespace TELTATRO.InstallFeedbackServerKit
         /// <summary>
         /// Defaults to classic application pool
         /// <param name="webSite">IIS Web site name (not URL).</param>
-        /// <param name="Name">Virtual directory name.</param>
+        /// <param name="name">Virtual directory name.</param>
         /// <param name="path">Physical directory path.</param>
         /// </summary>
-        void InstallVirtualDirectory(string webSite, string name, string webPath = null, IUrl path = null, string AppPoolName = "PulseAppPool", IisHelpers.AppPoolMode mode = IisHelpers.AppPoolMode.Classic, List<Tuple<string, object>> appPoolProperties = null)
+        void InstallVirtualDirectory(string webSite, string name, string webPath = null, IUrl path = null, string appPoolName = "PulseAppPool", IisHelpers.AppPoolMode mode = IisHelpers.AppPoolMode.Classic, List<Tuple<string, object>> appPoolProperties = null)
         {
             IUrl virtualDirPhysicalPath = null;
             if (path == null)
@@ -579,19 +579,19 @@ namespace TELTATRO.InstallFeedbackServerKit
             }
             if (GlobalVariables.IsWindowsServer2003OrUp)
             {
-                IisHelpers.AcquireAppPool(AppPoolName, mode, appPoolProperties);
-                IisHelpers.AssignAppPool(webSite, name, AppPoolName, webPath);
+                IisHelpers.AcquireAppPool(appPoolName, mode, appPoolProperties);
+                IisHelpers.AssignAppPool(webSite, name, appPoolName, webPath);
             }
-            string path2 = null;
+            string virtualPath = null;
             if (webPath != null)
             {
-                path2 = "/" + webPath.Replace('\\', '/') + "/" + name;
+                virtualPath = "/" + webPath.Replace('\\', '/') + "/" + name;
             }
             else
             {
-                path2 = "/" + name;
+                virtualPath = "/" + name;
             }
-            WebSiteConfiguration configuration = new WebSiteConfiguration(webSite, path2);
+            WebSiteConfiguration configuration = new WebSiteConfiguration(webSite, virtualPath);
             if (mSqlServerManualAuthentication && mSqlAuthenticationType == SqlHelpers.SqlAuthenticationType.Windows)
             {
                 configuration.SetImpersonation(mSqlServerManualAuthentication);
@@ -613,14 +613,14 @@ namespace TELTATRO.InstallFeedbackServerKit
             }
         }
 
-        void ConfigureIIFeatureSettings(string webSite)
+        void ConfigureIisFeatureSettings(string webSite)
         {
             // this default to "Provider names combining NTLM and Kerberos authentication is deprecated and will be removed in a future version of the authentication provider." when calling the endpoint
             //Resolution: This kerberos provider needs to be unlocked before it is used
-            ConfigureIIFeatureSettings(webSite, "anonymousauthentication");
-            ConfigureIIFeatureSettings(webSite, "windowsAuthentication"); // needs to be unlocked to allow Pulse impersonation through.
+            ConfigureIisFeatureSettings(webSite, "anonymousauthentication");
+            ConfigureIisFeatureSettings(webSite, "windowsAuthentication"); // needs to be unlocked to allow Pulse impersonation through.
         }
-        void ConfigureIIFeatureSettings(string webSite, string section)
+        void ConfigureIisFeatureSettings(string webSite, string section)
         {
             // %windir%\system32\inetsrv\appcmd unlock config /section:anonymousauthentication /commit:apphost
 
