@@ -605,7 +605,7 @@ namespace TELTATRO.InstallFeedbackServerKit
         {
             try
             {
-                return UninstallRabitMQ();
+                return UninstallRabbitMQ();
             }
             catch (Exception e)
             {
@@ -614,7 +614,7 @@ namespace TELTATRO.InstallFeedbackServerKit
             return false;
         }
         
-        private bool UninstallRabitMQ()
+        private bool UninstallRabbitMQ()
         {
             bool result = false;
 
@@ -756,11 +756,11 @@ namespace TELTATRO.InstallFeedbackServerKit
         {
             // Custom Installers
             // Database defaults
-            DatabaseCreator dbCreatorD = new DatabaseCreator();
-            dbCreatorD.Uninstall();
+            DatabaseCreator feedbackDb = new DatabaseCreator();
+            feedbackDb.Uninstall();
 
-            PulseDatabaseCreator dbCreator = new PulseDatabaseCreator();
-            dbCreator.Uninstall(true);
+            PulseDatabaseCreator pulseDb = new PulseDatabaseCreator();
+            pulseDb.Uninstall(true);
 
             UninstallPrograms();
         }

@@ -72,7 +72,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 		{
 			try
 			{
-				return UninstallRabitMQ();
+				return UninstallRabbitMQ();
 			}
 			catch (Exception ex)
 			{
@@ -82,7 +82,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			return false;
 		}
 
-		bool UninstallRabitMQ()
+		bool UninstallRabbitMQ()
 		{
 			bool success = false;
 			if (RabbitMQServicePath.DoesFileExist())
