@@ -321,7 +321,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 				progress.Text = "Getting database information";
 				progress.AbortBackgroundThreadOnCancel = true;
 
-				progress.BackgroundJob += delegate(object threadSender, EventArgs lastEvent)
+				progress.BackgroundJob += delegate(object sender, EventArgs e)
 				{
 					try
 					{
