@@ -69,7 +69,7 @@ namespace TELTATRO.InstallFeedbackServerKit
             WizardDialog.SetNextPage(null);
             WizardDialog.WizardSubheading = string.Empty;
             WizardDialog.FinishAction = "installed";
-            ((Dialog)WizardDialog).EnableCancelButton(false);
+            WizardDialog.EnableCancelButton(false);
             if (success)
             {
                 WizardDialog.WizardHeading = "Pulse Configuration Complete";

@@ -123,7 +123,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 			WizardDialog.MakeCancelButtonCancelButton();
 			WizardDialog.ClearPageHistory();
 			WizardDialog.SetNextPage(null);
-			((Dialog)WizardDialog).EnableCancelButton(false);
+			WizardDialog.EnableCancelButton(false);
 
 			StartInstall();
 		}
