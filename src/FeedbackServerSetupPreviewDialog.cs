@@ -93,7 +93,7 @@ namespace TELTATRO.InstallFeedbackServerKit
             sqlNode.Nodes.Add(string.Format("{0} - {1}", "SQL Server Location", sqlLocation));
             sqlNode.Nodes.Add(string.Format("{0} - {1}", "SQL Authentication", string.Empty));
 
-            if (authType == SqlHelpers.SqlAuthenticationType.SqlAuthentication)
+            if (authType == SqlHelpers.SqlAuthenticationType.SqlServer)
             {
                 sqlNode.Nodes.Add(string.Format("{0} - {1}", "SQL Authentication", "SQL"));
                 sqlNode.Nodes.Add(string.Format("{0} - {1}", "SQL Username", username));

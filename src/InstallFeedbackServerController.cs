@@ -31,7 +31,7 @@ namespace TELTATRO.InstallFeedbackServerKit
         private string mPassword = null;
         private string mSqlServerName = null;
         private string mSqlServerFileLocation = null;
-        private SqlHelpers.SqlAuthenticationType mSqlAuthenticationType = SqlHelpers.SqlAuthenticationType.Windows;
+        private SqlHelpers.SqlAuthenticationType mSqlAuthenticationType = SqlHelpers.SqlAuthenticationType.WindowsAuthentication;
         private SqlServerInfo? mSqlServerInfo = null;
         private bool mSqlServerManualAuthentication = false;
         private string mSmtpServer;
@@ -156,7 +156,7 @@ namespace TELTATRO.InstallFeedbackServerKit
             mSqlServerName = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerName"), string.Empty);
             mSqlServerInfo = (SqlServerInfo?)mDialogBag.TryGetProperty(new PropertyPath("SqlServerInfo"), null);
             mSqlServerFileLocation = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerFileLocation"), string.Empty);
-            mSqlAuthenticationType = (SqlHelpers.SqlAuthenticationType)mDialogBag.TryGetProperty(new PropertyPath("SqlServerAuthenticationType"), SqlHelpers.SqlAuthenticationType.Windows);
+            mSqlAuthenticationType = (SqlHelpers.SqlAuthenticationType)mDialogBag.TryGetProperty(new PropertyPath("SqlServerAuthenticationType"), SqlHelpers.SqlAuthenticationType.WindowsAuthentication);
             mUsername = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerUsername"), string.Empty);
             mPassword = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerPassword"), string.Empty);
             mUserDomain = (string)mDialogBag.TryGetProperty(new PropertyPath("SqlServerDomain"), string.Empty);
@@ -572,7 +572,7 @@ namespace TELTATRO.InstallFeedbackServerKit
                 IisHelpers.CreateVirtualDirectory(webSite, name, virtualDirPhysicalPath.ToFileSystemPath(), true);
             }
             IisHelpers.InstallScriptMaps(webSite, name, webPath);
-            if (mSqlServerManualAuthentication && mSqlAuthenticationType == SqlHelpers.SqlAuthenticationType.Windows)
+            if (mSqlServerManualAuthentication && mSqlAuthenticationType == SqlHelpers.SqlAuthenticationType.WindowsAuthentication)
             {
                 IisHelpers.SetAnonymousAuthentication(webSite, name, true, webPath);
                 IisHelpers.SetAnonymousUserIdentity(webSite, name, mUserDomain + "\\" + mUsername, mPassword, webPath);
@@ -592,7 +592,7 @@ namespace TELTATRO.InstallFeedbackServerKit
                 virtualPath = "/" + name;
             }
             WebSiteConfiguration configuration = new WebSiteConfiguration(webSite, virtualPath);
-            if (mSqlServerManualAuthentication && mSqlAuthenticationType == SqlHelpers.SqlAuthenticationType.Windows)
+            if (mSqlServerManualAuthentication && mSqlAuthenticationType == SqlHelpers.SqlAuthenticationType.WindowsAuthentication)
             {
                 configuration.SetImpersonation(mSqlServerManualAuthentication);
             }

@@ -15,9 +15,7 @@ namespace TELTATRO.SqlKit
 		public enum SqlAuthenticationType
 		{
 			WindowsAuthentication,
-			SqlServer,
-			Windows = WindowsAuthentication,
-			SqlAuthentication = SqlServer
+			SqlServer
 		}
 	}
 
