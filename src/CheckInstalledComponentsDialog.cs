@@ -34,7 +34,7 @@ namespace TELTATRO.InstallFeedbackServerKit
 		{
 			if (c == mAllowAspNet)
 			{
-				IisHelpers.EnableWebServiceExtension(TELTATRO.ActiveDirectoryKit.IisHelpers.WebServiceExtension.ASPNetwork);
+				IisHelpers.EnableWebServiceExtension(IisHelpers.WebServiceExtension.ASPNET);
 				CheckInstalled();
 				return true;
 			}

@@ -14,7 +14,7 @@ namespace TELTATRO.ActiveDirectoryKit
 	{
 		public enum WebServiceExtension
 		{
-			ASPNetwork
+			ASPNET
 		}
 
 		public enum NETFrameworkVersion
